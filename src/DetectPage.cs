@@ -204,9 +204,7 @@ namespace JALVAVEL.Setup.UI
                 // answering No aborts with the folder error, Yes continues.
                 if (this.Model.IsUserInstallFound)
                 {
-                    // The prompt is not tied to an MSI window closing, since it appears before any
-                    // package runs.
-                    if (JALVAVEL.Setup.UI.App.Current.ShowUserMessage(message, watchForMsiWindowClose: false,
+                    if (JALVAVEL.Setup.UI.App.Current.ShowUserMessage(message,
                             buttons: MessageBoxButtons.YesNo) == DialogResult.No)
                     {
                         throw new InvalidParameterException(Constants.CmdParam.InstallFolder, this.Model.InstallFolder,
