@@ -10,6 +10,8 @@ using System.Windows.Forms;
 using System.Windows.Threading;
 using Microsoft.Win32;
 
+[assembly: BootstrapperApplication(typeof(JALVAVEL.Setup.UI.App))]
+
 namespace JALVAVEL.Setup.UI
 {
     /// <summary>
@@ -77,8 +79,9 @@ namespace JALVAVEL.Setup.UI
                 BootstrapperApplicationData = this.LoadBootstrapperApplicationData();
                 Model = new Model();
 
-                // Per-machine mode follows elevation only: an administrator run installs for all
-                // machine users, any other run installs per user.
+                // Per-machine mode when the PerMachine switch asks for it, else it follows
+                // elevation: an administrator run installs for all machine users, any other run
+                // installs per user.
                 Model.IsPerMachine = InstallPerMachine();
                 Extension.Log(this, LogLevel.Verbose, string.Format("{0} at start = {1}", "PerMachine", Model.IsPerMachine));
 
@@ -109,7 +112,7 @@ namespace JALVAVEL.Setup.UI
 
         public bool InstallPerMachine()
         {
-            return IsRunAsAdmin();
+            return ForceInstallPerMachine() || IsRunAsAdmin();
         }
 
         /// <summary>
