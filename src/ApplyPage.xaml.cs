@@ -40,7 +40,7 @@ namespace JALVAVEL.Setup.UI
             // active.
             if (this.Model.InstallAction == LaunchAction.Uninstall)
             {
-                Title_0.Text = Resource.Apply_Page_Uninstall_Title_0;
+                Title_0.Text = string.Format(Resource.Apply_Page_Uninstall_Title_0, Resource.DisplayProductName);
             }
         }
 
@@ -101,7 +101,7 @@ namespace JALVAVEL.Setup.UI
         {
             Dispatcher.Invoke(new Action(() =>
             {
-                StageTextBlock.Text = Resource.Apply_Begin;
+                StageTextBlock.Text = string.Format(Resource.Apply_Begin, Resource.DisplayProductName);
             }
             ));
 
@@ -183,7 +183,7 @@ namespace JALVAVEL.Setup.UI
                 // text takes priority over the action text.
                 string text = string.Format(this.Model.HasErrors ? Resource.Apply_Package_Rollback :
                         this.Model.InstallAction == LaunchAction.Uninstall ? Resource.Apply_Package_Uninstall : (this.Model.InstallAction == LaunchAction.Repair ? Resource.Apply_Package_Repair : Resource.Apply_Package_Install),
-                    displayName);
+                    displayName, Resource.DisplayProductName);
 
                 StageTextBlock.Text = text;
             }

@@ -145,7 +145,7 @@ namespace JALVAVEL.Setup.UI
             foreach (KeyValuePair<DriveInfo, long> entry in _drives)
             {
                 if (IsOutOfDiskSpace(entry.Key, entry.Value))
-                    result.Append(string.Format(Resource.Out_Of_Space_Info, entry.Key.Name, entry.Value / 1024, entry.Key.AvailableFreeSpace / 1024) + "\n");
+                    result.Append(string.Format(Resource.Out_Of_Space_Info, entry.Value / 1024, entry.Key.Name, entry.Key.Name, entry.Key.AvailableFreeSpace / 1024) + "\n");
             }
 
             return result.ToString();

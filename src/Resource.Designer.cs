@@ -976,7 +976,7 @@ namespace JALVAVEL.Setup.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Указанное значение {0} {1} параметра не соответствует шаблону:&lt;br/&gt;&lt;ul&gt;&lt;li&gt;{2} -&amp;nbsp;{3}&lt;/li&gt;&lt;/ul&gt;.
+        ///   Looks up a localized string similar to Указанное значение {2} параметра {0} не соответствует шаблону: {1}..
         /// </summary>
         public static string Invalid_Cmd_Parameter_Value {
             get {
