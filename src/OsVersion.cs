@@ -10,9 +10,9 @@ namespace JALVAVEL.Setup.UI
     {
         /// <summary>
         /// Field order and sizes must match the native structure, since RtlGetVersion fills it by
-        /// layout.
+        /// layout. Unicode keeps CSDVersion the wide 128-character buffer of the native structure.
         /// </summary>
-        [StructLayout(LayoutKind.Sequential)]
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         internal struct OSVERSIONINFOEX
         {
             internal int OSVersionInfoSize;
@@ -85,8 +85,9 @@ namespace JALVAVEL.Setup.UI
                 Log.Write(typeof(OsVersion), LogLevel.Standard, $"OS version = {version}, ProductType = {osVersionInfo.ProductType}.");
             }
 
-            // ProductType 3 counts as server; when it is 0 the registry InstallationType decides.
-            var isServer = productType != 0 ? productType == 3 : IsServer();
+            // ProductType 2 (domain controller) and 3 count as server; when it is 0 the registry
+            // InstallationType decides.
+            var isServer = productType != 0 ? productType == 2 || productType == 3 : IsServer();
             Log.Write(typeof(OsVersion), LogLevel.Standard, $"This is a Server OS: {isServer}");
 
             // Desktop needs 6.1 or later, server needs 6.3 or later, e.g. 6.2 passes only on

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Xml;
 using JALVAVEL.Setup.UI;
 using Xunit;
@@ -24,6 +25,13 @@ namespace SP.Setup.UI.Tests
             CustomAttributeData attribute = assembly.GetCustomAttributesData()
                 .Single(a => a.AttributeType.FullName == "Microsoft.Tools.WindowsInstallerXml.Bootstrapper.BootstrapperApplicationAttribute");
             Assert.Equal("JALVAVEL.Setup.UI.App", ((Type)attribute.ConstructorArguments[0].Value).FullName);
+        }
+
+        [Fact]
+        public void OsVersionInfoHasTheSizeOfTheWideNativeStructure()
+        {
+            // RTL_OSVERSIONINFOEXW: five ULONGs, WCHAR[128], three USHORTs and two UCHARs.
+            Assert.Equal(5 * 4 + 128 * 2 + 3 * 2 + 2, Marshal.SizeOf(typeof(OsVersion.OSVERSIONINFOEX)));
         }
     }
 }
