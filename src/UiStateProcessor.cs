@@ -279,6 +279,7 @@ namespace JALVAVEL.Setup.UI
                 new Tuple<Type, Func<bool>>(typeof(UI.ErrorPage), () => model.HasErrors),
                 new Tuple<Type, Func<bool>>(typeof(UI.PlanPage), null),
             });   
+            AddTransition(typeof(UI.ReadyToInstallPage), PageExit.Cancel, (Type) null);
         }
 
         private void InitDetectPage(Model model)
