@@ -89,13 +89,13 @@ namespace JALVAVEL.Setup.UI
         /// </summary>
         /// <param name="package">The package.</param>
         /// <returns>Installed size, or 0 if it is unknown.</returns>
-        public int GetPackageInstalledSize(string package)
+        public long GetPackageInstalledSize(string package)
         {
             try
             {
-                // A missing attribute or a non-numeric or over-int range value all end as 0, so 0
+                // A missing attribute or a non-numeric or out-of-range value all end as 0, so 0
                 // cannot tell unknown apart from truly empty.
-                return int.Parse(GetPackageProperty(package, "InstalledSize"));
+                return long.Parse(GetPackageProperty(package, "InstalledSize"));
             }
             catch (Exception)
             {

@@ -42,6 +42,7 @@ namespace JALVAVEL.Setup.UI
 
             // Rebuilt on every evaluation, so earlier totals never carry over.
             _drives = new Dictionary<DriveInfo, long>();
+            installDrive = null;
 
             string windowsRoot = Path.GetPathRoot((new FileInfo(Environment.SystemDirectory)).FullName);
             string installRoot = Path.GetPathRoot((new FileInfo(installFolder)).FullName);
@@ -79,7 +80,9 @@ namespace JALVAVEL.Setup.UI
             // drive.
             if (package.Equals(Constants.MainPackageName))
             {
-                _drives[installDrive] += maxSize;
+                // An install folder on a network share has no local drive to check.
+                if (installDrive != null)
+                    _drives[installDrive] += maxSize;
             }
             else
             {
