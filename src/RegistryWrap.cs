@@ -86,18 +86,17 @@ namespace JALVAVEL.Setup.UI
 
         public static void SetValue(KeyLocation location, string rootKeyName, string subKeyName, object val, RegistryValueKind kind = RegistryValueKind.String)
         {
-            // The created key is not disposed here, so its handle stays open until finalization.
-            var rootKey = CreateRegistryKey(location, rootKeyName, true);
-            if (rootKey != null)
-                SetValue(rootKey, subKeyName, val, kind);
+            using (var rootKey = CreateRegistryKey(location, rootKeyName, true))
+                if (rootKey != null)
+                    SetValue(rootKey, subKeyName, val, kind);
         }
 
         public static void DeleteValue(KeyLocation location, string rootKeyName, string valueName, bool recirsively = true)
         {
-            // DeleteValue throws if the key exists but the value does not.
+            // A value that is already gone is not an error, so the parents are still cleaned up.
             using (var regKey = OpenRegistryKey(location, rootKeyName, true))
                 if (regKey != null)
-                    regKey.DeleteValue(valueName);
+                    regKey.DeleteValue(valueName, false);
 
             // Walks up the path removing each ancestor that became empty; for "A\B\C" it tries C
             // under A\B, then B under A, stopping at the first non-empty key. The top-level name

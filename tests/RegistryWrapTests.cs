@@ -41,6 +41,14 @@ namespace SP.Setup.UI.Tests
                 Assert.Null(a);
             }
             Assert.Equal("yes", RegistryWrap.GetStringValue(RegistryWrap.KeyLocation.CurrentUser, root, "Keep", null));
+
+            // A value that is already gone still lets the emptied key be removed.
+            RegistryWrap.CreateRegistryKey(RegistryWrap.KeyLocation.CurrentUser, root + @"\C").Dispose();
+            RegistryWrap.DeleteValue(RegistryWrap.KeyLocation.CurrentUser, root + @"\C", "Value");
+            using (RegistryKey c = RegistryWrap.OpenRegistryKey(RegistryWrap.KeyLocation.CurrentUser, root + @"\C"))
+            {
+                Assert.Null(c);
+            }
         }
     }
 }
