@@ -38,7 +38,7 @@ namespace JALVAVEL.Setup.UI
                 // Unused on the matching path; only the value after "=" or the default is
                 // returned.
                 string value = defaultValue;
-                if (this.arguments[i].StartsWith(nameWithEqual, StringComparison.CurrentCultureIgnoreCase))
+                if (this.arguments[i].StartsWith(nameWithEqual, StringComparison.OrdinalIgnoreCase))
                 {
                     value = this.arguments[i].Substring(nameWithEqual.Length);
 
@@ -64,7 +64,7 @@ namespace JALVAVEL.Setup.UI
             string nameWithEqual = name + "=";
             for (int i = 0; i < this.arguments.Length; ++i)
             {
-                if (this.arguments[i].StartsWith(nameWithEqual, StringComparison.CurrentCultureIgnoreCase))
+                if (this.arguments[i].StartsWith(nameWithEqual, StringComparison.OrdinalIgnoreCase))
                 {
                     // A value that fails to parse does not stop the scan; a later argument with
                     // the same name can still supply the number, otherwise the default is used.
@@ -84,7 +84,7 @@ namespace JALVAVEL.Setup.UI
             string nameWithEqual = name + "=";
             for (int i = 0; i < arguments.Length; ++i)
             {
-                if (arguments[i].StartsWith(nameWithEqual, StringComparison.CurrentCultureIgnoreCase))
+                if (arguments[i].StartsWith(nameWithEqual, StringComparison.OrdinalIgnoreCase))
                 {
                     bool value = defaultValue;
                     string strValue = arguments[i].Substring(nameWithEqual.Length);

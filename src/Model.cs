@@ -350,7 +350,7 @@ namespace JALVAVEL.Setup.UI
 
         private static string NormalizePath(string path)
         {
-            return path.Trim(Path.DirectorySeparatorChar, '"');
+            return path.Trim('"').TrimEnd(Path.DirectorySeparatorChar);
         }
 
         #region Metadata

@@ -17,6 +17,13 @@ namespace JALVAVEL.Setup.UI
             Unloaded += delegate
             {
                 JALVAVEL.Setup.UI.Extension.Log(this, LogLevel.Verbose, "Unloaded");
+
+                App.PlanBegin -= App_PlanBegin;
+                App.PlanPackageBegin -= App_PlanPackageBegin;
+                App.PlanMsiFeature -= App_PlanMsiFeature;
+                App.PlanPackageComplete -= App_PlanPackageComplete;
+                App.PlanComplete -= App_PlanComplete;
+                App.PlanRelatedBundle -= App_PlanRelatedBundle;
             };
 
             InitializeComponent();
@@ -30,8 +37,8 @@ namespace JALVAVEL.Setup.UI
         #region Events
 
         /// <summary>
-        /// Each load adds the handlers again without removing them; if this page is loaded twice,
-        /// every plan event reaches the model twice.
+        /// Each load adds the handlers that the Unloaded handler removes, so every plan event
+        /// reaches the model once.
         /// </summary>
         void PlanPage_Loaded(object sender, RoutedEventArgs e)
         {

@@ -100,9 +100,10 @@ namespace JALVAVEL.Setup.UI
             // string.
             string escapedName = processName?.Replace("\\", "\\\\").Replace("\"", "\\\"");
 
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_Process Where Name = \"" + escapedName + "\"");
-
-            foreach (ManagementObject mo in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_Process Where Name = \"" + escapedName + "\""))
+            using (ManagementObjectCollection processes = searcher.Get())
+            foreach (ManagementObject mo in processes)
+            using (mo)
             {
                 // GetOwner fills this array with the user at index 0 and the domain at index 1.
                 string[] o = new String[2] { string.Empty, string.Empty };
